@@ -285,7 +285,7 @@ namespace BasarsoftServices
         }
         static string GetUrl(string queryType, string paramList)
         {
-            string url = "https://bms.basarsoft.com.tr/Service/api/v1/adresIndex";
+            string url = Environment.GetEnvironmentVariable("BASARSOFT_URL") ?? "https://bms.basarsoft.com.tr/Service/api/v1/adresIndex";
             string accId = "YOUR_ACCOUNT_ID";
             string appCode = "YOUR_APP_CODE";
             return $"{url}/{queryType}?accId={accId}&appCode={appCode}{paramList}";
